@@ -52,7 +52,8 @@ namespace KNmTransBD.Tests
         [Fact]
         public void ProgramLogin_responde_0_o_1_con_el_texto_del_servidor()
         {
-            KNmTrans trans = Conectar();
+            KNmTrans trans = new KNmTrans();
+            trans.Set_Appserver("localhost", Puerto.ToString());
             object dataOut;
             string error;
             Assert.Equal(0, trans.ProgramLogin(new object[] { "ana", "clave" }, out dataOut, out error));
