@@ -60,6 +60,14 @@ namespace KNmTransBD.Tests
             Assert.Equal(new object[] { "ana" }, dataOut);
             Assert.Equal(1, trans.ProgramLogin(new object[] { "ana", "" }, out dataOut, out error));
             Assert.Equal("Usuario o clave vacíos", error);
+
+            // Un servidor que corta la conexión: error de comunicación, no éxito
+            TcpListener corta = new TcpListener(IPAddress.Loopback, 0);
+            corta.Start();
+            corta.BeginAcceptTcpClient(r => corta.EndAcceptTcpClient(r).Close(), null);
+            trans.Set_Appserver("localhost", ((IPEndPoint)corta.LocalEndpoint).Port.ToString());
+            Assert.Equal(1, trans.ProgramLogin(new object[] { "ana", "clave" }, out dataOut, out error));
+            corta.Stop();
         }
 
         [Fact]
