@@ -20,8 +20,8 @@ namespace KNmTransBD
         private object g_data_out;
         private string g_Txterror;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         #endregion
 
         #region Public Method
@@ -32,7 +32,7 @@ namespace KNmTransBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             int result = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
             if (result == 1)
             {
@@ -41,12 +41,12 @@ namespace KNmTransBD
         }
 
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
-            ServiceWrapper<KNmTransBD.ServiceReference.IKNmTransWCF> k = new ServiceWrapper<IKNmTransWCF>(valueA, valueB);
+            ServiceWrapper<KNmTransBD.ServiceReference.IKNmTransWCF> k = new ServiceWrapper<IKNmTransWCF>(host, port);
             com = k.Channel;
         }
         #endregion
@@ -542,7 +542,7 @@ namespace KNmTransBD
     [Guid("CFBDB2E5-3CBE-44C3-A341-C88AFEE15065")]
     public interface IKNmTrans
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

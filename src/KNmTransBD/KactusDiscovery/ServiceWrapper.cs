@@ -12,13 +12,13 @@ namespace KactusDiscovery
     public class ServiceWrapper<T>
     {
         #region Public Method
-        /// <param name="valueA">Host del servidor de aplicaciones.</param>
-        /// <param name="valueB">Puerto TCP del servidor de aplicaciones.</param>
-        public ServiceWrapper(string valueA, string valueB)
+        /// <param name="host">Host del servidor de aplicaciones.</param>
+        /// <param name="port">Puerto TCP del servidor de aplicaciones.</param>
+        public ServiceWrapper(string host, string port)
         {
             // IKNmTransWCF se publica como net.tcp://host:puerto/KNmTransWCF
             string servicio = typeof(T).Name.Substring(1);
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), "net.tcp://" + valueA + ":" + valueB + "/" + servicio);
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), "net.tcp://" + host + ":" + port + "/" + servicio);
             ConocerArreglos(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
