@@ -46,8 +46,7 @@ namespace KNmTransBD
             g_host = host;
             g_port = port;
 
-            ServiceWrapper<KNmTransBD.ServiceReference.IKNmTransWCF> k = new ServiceWrapper<IKNmTransWCF>(host, port);
-            com = k.Channel;
+            com = new ServiceWrapper<IKNmTransWCF>(host, port).Channel;
         }
         #endregion
 
@@ -56,8 +55,7 @@ namespace KNmTransBD
         {
             try
             {
-                var executeResult1 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (executeResult1 != null) ? executeResult1 : DBNull.Value;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (FaultException x)
             {
@@ -66,18 +64,16 @@ namespace KNmTransBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                var executeResult2 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (executeResult2 != null) ? executeResult2 : DBNull.Value;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                var executeResult3 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (executeResult3 != null) ? executeResult3 : DBNull.Value;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
-            catch (Exception ex4)
+            catch (Exception ex)
             {
-                throw new COMException(ex4.GetType().FullName + ex4.Message);
+                throw new COMException(ex.GetType().FullName + ex.Message);
             }
         }
 
@@ -103,9 +99,9 @@ namespace KNmTransBD
 
             try
             {
-                var executeResult1 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_Temp, ref OwnerData);
+                var result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_Temp, ref OwnerData);
                 Params = "";
-                return executeResult1;
+                return result;
             }
             catch (FaultException x)
             {
@@ -114,20 +110,20 @@ namespace KNmTransBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                var executeResult2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_Temp, ref OwnerData);
+                var result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_Temp, ref OwnerData);
                 Params = "";
-                return executeResult2;
+                return result;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                var executeResult3 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_Temp, ref OwnerData);
+                var result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_Temp, ref OwnerData);
                 Params = "";
-                return executeResult3;
+                return result;
             }
-            catch (Exception ex4)
+            catch (Exception ex)
             {
-                throw new COMException(ex4.GetType().FullName + ex4.Message);
+                throw new COMException(ex.GetType().FullName + ex.Message);
             }
 
         }
@@ -233,7 +229,7 @@ namespace KNmTransBD
             }
             catch (CommunicationException)
             {
-                this.InicializaServer();
+                InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException e)
@@ -349,7 +345,7 @@ namespace KNmTransBD
         {
             try
             {
-                return com.BuscarFechaServidor(); ;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException x)
             {
@@ -425,8 +421,7 @@ namespace KNmTransBD
             try
             {
                 object[] vObj = (object[])pDataIN;
-                int executeResult = com.GenerarRMT(vObj);
-                return executeResult;
+                return com.GenerarRMT(vObj);
             }
             catch (FaultException x)
             {
